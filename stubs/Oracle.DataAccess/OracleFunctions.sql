@@ -1,0 +1,4 @@
+-- Oracle Database のスタンドイン (PostgreSQL) に、プログラムの SQL が使う Oracle の関数を作る。
+-- 引数1つの TO_TIMESTAMP(文字列)
+CREATE OR REPLACE FUNCTION TO_TIMESTAMP(text) RETURNS TIMESTAMP
+    AS 'SELECT CAST($1 AS TIMESTAMP)' LANGUAGE SQL STABLE;
