@@ -273,6 +273,8 @@ namespace RoomReservationSystemForOracle
 
         private void cbColor_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            string[] s = cbColor.SelectedValue.ToString().Split(' ');
+            lblSelectedColor.Background = new SolidColorBrush(ConstLibrary.GetColor(s[1]));
         }
 
         private void calReservation_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
