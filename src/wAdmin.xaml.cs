@@ -54,7 +54,7 @@ namespace RoomReservationSystemForOracle
                         cmd.Connection = conn;
                         Oracle.DataAccess.Client.OracleParameter p1 = new Oracle.DataAccess.Client.OracleParameter("p1", _CompanyID);
                         Oracle.DataAccess.Client.OracleParameter p2 = new Oracle.DataAccess.Client.OracleParameter("p2", txtAdmin.Text.Trim());
-                        Oracle.DataAccess.Client.OracleParameter p3 = new Oracle.DataAccess.Client.OracleParameter("p3", passwordBox1.Password);
+                        Oracle.DataAccess.Client.OracleParameter p3 = new Oracle.DataAccess.Client.OracleParameter("p3", ConstLibrary.HashPassword(passwordBox1.Password));
                         Oracle.DataAccess.Client.OracleParameter p4 = new Oracle.DataAccess.Client.OracleParameter("p4", 1);
                         cmd.CommandText = "INSERT INTO " + Properties.Resources.CONST_TBL_MEMBER + " (CompanyID, Name, Password, AdminFlag) VALUES(:p1, :p2, :p3, :p4)";
                         cmd.Parameters.Add(p1);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Data;
@@ -177,28 +178,23 @@ namespace RoomReservationSystemForOracle
                     using (OracleCommand comm = new OracleCommand())
                     {
                         comm.Connection = conn;
-                        comm.CommandText = "SELECT COUNT(*) AS CNT FROM " + RoomReservationSystemForOracle.Properties.Resources.CONST_TBL_MEMBER
-                            + " WHERE CompanyID = :p1 AND Name = :p2 AND Password = :p3 AND AdminFlag = 1";
+                        comm.CommandText = "SELECT PASSWORD FROM " + RoomReservationSystemForOracle.Properties.Resources.CONST_TBL_MEMBER
+                            + " WHERE CompanyID = :p1 AND Name = :p2 AND AdminFlag = 1";
 
                         OracleParameter oraParam1 = new OracleParameter("p1", _CompanyID);
                         OracleParameter oraParam2 = new OracleParameter("p2", txtAdminName.Text);
-                        OracleParameter oraParam3 = new OracleParameter("p3", pbAdminPassword.Password);
                         comm.Parameters.Add(oraParam1);
                         comm.Parameters.Add(oraParam2);
-                        comm.Parameters.Add(oraParam3);
 
                         da.SelectCommand = comm;
                         da.Fill(dt);
                     }
                 }
 
-                if (dt.Rows[0]["CNT"].ToString().Length > 0)
+                if (!dt.Rows.Cast<DataRow>().Any(r => ConstLibrary.VerifyPassword(pbAdminPassword.Password, r["PASSWORD"].ToString())))
                 {
-                    if (int.Parse(dt.Rows[0]["CNT"].ToString()) == 0)
-                    {
-                        ConstLibrary.ShowErrorMessage("管理者名または管理者パスワードが違います。", "");
-                        return false;
-                    }
+                    ConstLibrary.ShowErrorMessage("管理者名または管理者パスワードが違います。", "");
+                    return false;
                 }
             }
             catch (Exception exp)

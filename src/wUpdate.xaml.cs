@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Oracle.DataAccess.Client;
@@ -254,7 +255,7 @@ namespace RoomReservationSystemForOracle {
         private bool CheckUser() {
             string connectionString = RoomReservationSystemForOracle.Properties.Settings.Default.OracleConnectionString;
             if (txtAdmin.Text.Trim().Length == 0) {
-                if (this.pbDelete.Password != this.pbConfirm.Password) {
+                if (((ReservationData)this.Tag)._dr["DeletePassword"].ToString() != this.pbConfirm.Password) {
                     ConstLibrary.ShowErrorMessage("登録パスワードと確認パスワードが一致しませんでした。", "");
                     return false;
                 }
@@ -265,18 +266,16 @@ namespace RoomReservationSystemForOracle {
                     using (OracleConnection ocon = new OracleConnection(connectionString)) {
                         using (OracleCommand cmd = new OracleCommand()) {
                             cmd.Connection = ocon;
-                            cmd.CommandText = "SELECT COUNT(*) AS CNT FROM " + RoomReservationSystemForOracle.Properties.Resources.CONST_TBL_MEMBER + " WHERE CompanyID = :p1 AND Name = :p2 AND Password = :p3 AND AdminFlag = 1";
+                            cmd.CommandText = "SELECT PASSWORD FROM " + RoomReservationSystemForOracle.Properties.Resources.CONST_TBL_MEMBER + " WHERE CompanyID = :p1 AND Name = :p2 AND AdminFlag = 1";
                             OracleParameter p1 = new OracleParameter("p1", _CompanyID);
                             OracleParameter p2 = new OracleParameter("p2", txtAdmin.Text);
-                            OracleParameter p3 = new OracleParameter("p3", pbAdminPassword.Password);
                             cmd.Parameters.Add(p1);
                             cmd.Parameters.Add(p2);
-                            cmd.Parameters.Add(p3);
                             sda.SelectCommand = cmd;
                             sda.Fill(dtc);
                         }
                     }
-                    if (dtc.Rows[0]["CNT"].ToString().Length > 0 && int.Parse(dtc.Rows[0]["CNT"].ToString()) == 0) {
+                    if (!dtc.Rows.Cast<DataRow>().Any(r => ConstLibrary.VerifyPassword(pbAdminPassword.Password, r["PASSWORD"].ToString()))) {
                         ConstLibrary.ShowErrorMessage("管理者名または管理者パスワードが違います。", "");
                         return false;
                     }
