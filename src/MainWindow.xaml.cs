@@ -73,9 +73,9 @@ namespace RoomReservationSystemForOracle {
                 ConstLibrary.ShowErrorMessage(ex.Message, "");
                 return;
             }
-            cvsRoot.Height = dtOutput.Rows.Count * 100;
+            cvsRoot.Height = dtOutput.Rows.Count * ConstLibrary.TOTAL_BAR_HEIGHT;
             for (int i = 0; i < dtOutput.Rows.Count; i++) {
-                bar = new TimeBar(this, i * 100 + 50);
+                bar = new TimeBar(this, i * ConstLibrary.TOTAL_BAR_HEIGHT + ConstLibrary.TOP_RECTANGLE);
                 bar.RoomID = int.Parse(dtOutput.Rows[i]["R_ID"].ToString());
                 bar.RoomName = dtOutput.Rows[i]["RoomName"].ToString();
                 tb.Add(bar);
