@@ -34,7 +34,7 @@ namespace RoomReservationSystemForOracle {
             _CompanyID = cid;
 
             try {
-                using (OracleConnection ocon = new OracleConnection(Properties.Settings.Default.OracleConnectionString.ToString())) {
+                using (OracleConnection ocon = new OracleConnection(Properties.Settings.Default.OracleConnectionString)) {
                     using (OracleCommand cmd = new OracleCommand()) {
                         cmd.BindByName = true;
 

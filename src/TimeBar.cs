@@ -91,7 +91,7 @@ namespace RoomReservationSystemForOracle
             Rectangle rect = null;
             double marginLeft = 0;
             DateTime dt01, dt02;        // 予約日、予約開始時刻
-            DateTime dtStart, dtEnd;    // 予約終了時刻
+            DateTime dtEnd;             // 予約終了時刻
             int startMinutes = 0;       // このウインドウの日付の予約開始〜終了時間までの長方形の開始時刻（分単位）
             int lengthMinutes = 0;      // このウインドウの日付の予約開始〜終了までの長方形の長さ（分単位）
             double dblLength = 0;        // 予約開始〜終了時間の、表示用の長方形の長さ（画面上の長方形の長さ）
@@ -198,7 +198,7 @@ namespace RoomReservationSystemForOracle
         {
             //--- クリック対象のRectangleと予約情報を登録したReservationDataオブジェクトを取得 ---//
             Rectangle r = (Rectangle)sender;
-            ReservationData rd = ((ReservationData)r.Tag);
+            ReservationData rd = (ReservationData)r.Tag;
             //--- 更新ウインドウに渡す ---//
             wUpdate ww = new wUpdate();
             ww.Tag = rd;
@@ -235,7 +235,7 @@ namespace RoomReservationSystemForOracle
             set
             {
                 _RoomName = value;
-                if (value.ToString().Length > 7)
+                if (value.Length > 7)
                 {
                     lblRoomName.Content = value.Substring(0, 7) + "\n" + value.Substring(7);      // 折り返し
                 }
